@@ -60,7 +60,7 @@ namespace ELROLIN.EntityFrameworkCore.Extensions
             }
             return lstPar;
         }
-        public static IDataParameter GetParameter(PropertyInfo property, object value, DatabaseFacade facade, Func<string>? funGetParameterName = null)
+        public static IDataParameter GetParameter(this PropertyInfo property, object value, DatabaseFacade facade, Func<string>? funGetParameterName = null)
         {
             // On MySQL the type comes from the declared property type, so a null nullable property
             // still gets a type.

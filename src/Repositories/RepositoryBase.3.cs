@@ -19,8 +19,7 @@ namespace ELROLIN.EntityFrameworkCore.Repositories
     public abstract class RepositoryBase<T, PrimaryKey> : RepositoryBase, IRepositoryBase<T, PrimaryKey> where T : class, IEntity<PrimaryKey>
     {
         /// <summary>
-        /// Entity access goes through the unit of work, which must itself be the DbContext; see the
-        /// cast in the base class.
+        /// Entity access goes through the DbContext of the unit of work.
         /// </summary>
         public RepositoryBase(IEfCoreUnitOfWorkBase unitOfWork)
             : base(unitOfWork)

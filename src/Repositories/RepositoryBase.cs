@@ -16,6 +16,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace ELROLIN.EntityFrameworkCore.Repositories
 {
+    /// <summary>
+    /// EFCore仓储
+    /// </summary>
     public abstract class RepositoryBase : IRepositoryBase
     {
         public RepositoryBase(IEfCoreUnitOfWorkBase unitOfWork)
@@ -23,8 +26,14 @@ namespace ELROLIN.EntityFrameworkCore.Repositories
             //初始化
             UnitOfWork = unitOfWork;
         }
+        /// <summary>
+        /// <para>获取 EFCore 数据上下文对象（DbContext）。</para>
+        /// </summary>
         public DbContext DbContext { get { return UnitOfWork.EfCoreDbContext; } }
 
+        /// <summary>
+        /// 工作单元
+        /// </summary>
         public IEfCoreUnitOfWorkBase UnitOfWork { get; set; }
 
 

@@ -1,5 +1,4 @@
 using ELROLIN.EntityFrameworkCore.DbContexts;
-using ELROLIN.EntityFrameworkCore.DbContexts.Entities;
 
 namespace ELROLIN.EntityFrameworkCore.UnitOfWorks
 {
