@@ -50,5 +50,22 @@ namespace ELROLIN.EntityFrameworkCore.Tests
             Assert.Equal(5, result.Data.totalRow);
             Assert.Equal(new[] { "P3", "P2" }, result.Data.pageData.Rows.Cast<DataRow>().Select(r => (string)r["Name"]));
         }
+
+        [Fact]
+        public void DictionaryParametersFilterRawQueriesAndPaging()
+        {
+            using var scope = Db.Scope();
+            scope.Get<IRepository<Person, int>>().InsertBulk(Enumerable.Range(1, 6).Select(i => new Person { Name = "P" + i, Age = i }), true);
+            var repository = scope.Get<IRepository>();
+            var row = repository.SqlQuery("SELECT Name FROM Person WHERE Age = @Age", new Dictionary<string, object> { ["Age"] = 4 });
+            Assert.Equal("P4", row.Rows.Cast<DataRow>().Single()["Name"]);
+            var input = new PagingInput { Tables = "Person", Sort = "ORDER BY Age", PageIndex = 1, PageSize = 2, SummaryFields = "SUM(Age)" };
+            input.AddWhere(EnumPagingInputWhereType.分页, "Age > @MinAge", new Dictionary<string, object> { ["MinAge"] = 1 });
+            input.AddWhere(EnumPagingInputWhereType.统计数据, "Age < @MaxAge", new Dictionary<string, object> { ["MaxAge"] = 4 });
+            var result = repository.GetPaging(input);
+            Assert.Equal(5, result.Data.totalRow);
+            Assert.Equal(new[] { "P4", "P5" }, result.Data.pageData.Rows.Cast<DataRow>().Select(r => (string)r["Name"]));
+            Assert.Equal(6m, Convert.ToDecimal(result.Data.totalData.Rows[0][0]));
+        }
     }
 }

@@ -45,17 +45,14 @@ namespace ELROLIN.EntityFrameworkCore.Extensions
                 }
             }
         }
-        /// <summary>
-        /// Always builds SqlParameter, whichever provider the facade uses.
-        /// </summary>
         public static List<IDataParameter> GetParameters(Dictionary<string, object> dicParam, DatabaseFacade facade)
         {
             var lstPar = new List<IDataParameter>();
             foreach (var item in dicParam)
             {
-                // A null value throws inside CreateParameter when it reads the value's type, so
+                // Off MySQL a null value throws inside CreateParameter when it reads the value's type, so
                 // dictionary entries must not be null.
-                var par = CreateParameter(item.Key, item.Value);
+                var par = facade.IsMySql() ? new MySqlParameter("@" + item.Key, item.Value) : CreateParameter(item.Key, item.Value);
                 lstPar.Add(par);
             }
             return lstPar;
