@@ -51,6 +51,26 @@ namespace ELROLIN.EntityFrameworkCore.Tests
         }
 
         [Fact]
+        public void UpdateWithPropertiesWritesOnlyThoseColumns()
+        {
+            var code = Guid.NewGuid();
+            int id;
+            using (var scope = Db.Scope())
+            {
+                var person = new Person { Name = "Ann", Age = 30, Code = code, Score = 2.5 };
+                scope.Get<IRepository<Person, int>>().Insert(person, true);
+                id = person.Id;
+            }
+            using (var scope = Db.Provider.CreateScope())
+            {
+                scope.Get<IRepository<Person, int>>().Update(new Person { Id = id, Name = "Bea", Age = 31 }, p => p.Name, p => p.Age);
+            }
+            using var check = Db.Provider.CreateScope();
+            var saved = check.Get<IRepository<Person, int>>().Get(id);
+            Assert.Equal(("Bea", 31, code, 2.5), (saved.Name, saved.Age, saved.Code, saved.Score));
+        }
+
+        [Fact]
         public void UnitOfWorkTransactionCommitsAndSyncRunRefusesAsyncAction()
         {
             using (var scope = Db.Scope())

@@ -196,14 +196,12 @@ namespace ELROLIN.EntityFrameworkCore.Repositories
         public int Update(T entity, params System.Linq.Expressions.Expression<Func<T, object>>[] properties)
         {
             var entry = DbContext.Entry(entity);
-            // Setting the state to Modified already marks every property, so the loop below adds
-            // nothing to what is written.
-            entry.State = EntityState.Modified;
+            // Attached unchanged, so only the listed properties below are written.
+            entry.State = EntityState.Unchanged;
             foreach (var p in properties)
             {
-                // Only simple member access such as x => x.Name gives a MemberExpression. A
-                // value-type member wrapped in a boxing Convert is skipped without notice.
-                if (p.Body is not MemberExpression exp)
+                // A value-type member such as x => x.Age comes wrapped in a boxing Convert.
+                if ((p.Body is UnaryExpression { NodeType: ExpressionType.Convert } convert ? convert.Operand : p.Body) is not MemberExpression exp)
                     continue;
                 entry.Property(exp.Member.Name).IsModified = true;
             }
@@ -216,10 +214,10 @@ namespace ELROLIN.EntityFrameworkCore.Repositories
         public virtual Task<int> UpdateAsync(T entity, params System.Linq.Expressions.Expression<Func<T, object>>[] properties)
         {
             var entry = DbContext.Entry(entity);
-            entry.State = EntityState.Modified;
+            entry.State = EntityState.Unchanged;
             foreach (var p in properties)
             {
-                if (p.Body is not MemberExpression exp)
+                if ((p.Body is UnaryExpression { NodeType: ExpressionType.Convert } convert ? convert.Operand : p.Body) is not MemberExpression exp)
                     continue;
                 entry.Property(exp.Member.Name).IsModified = true;
             }
