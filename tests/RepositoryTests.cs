@@ -84,6 +84,21 @@ namespace ELROLIN.EntityFrameworkCore.Tests
         }
 
         [Fact]
+        public void AfterCommitTheUnitOfWorkSavesAsOutsideATransaction()
+        {
+            using var scope = Db.Scope();
+            var unitOfWork = scope.Get<IEfCoreUnitOfWork>();
+            var people = scope.Get<IRepository<Person, int>>();
+            unitOfWork.Begin();
+            people.Insert(new Person { Name = "A" }, true);
+            unitOfWork.Commit();
+            people.Insert(new Person { Name = "B" }, false);
+            using var other = Db.Provider.CreateScope();
+            Assert.True(other.Get<IRepository<Person, int>>().Exist(p => p.Name == "B"));
+            unitOfWork.Commit();
+        }
+
+        [Fact]
         public void OtherAndOpRepositoriesWriteToTheirOwnDatabases()
         {
             using var scope = Db.Scope();

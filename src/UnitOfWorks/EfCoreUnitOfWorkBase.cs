@@ -56,6 +56,7 @@ namespace ELROLIN.EntityFrameworkCore.UnitOfWorks
             if (IsTran)
             {
                 EfCoreDbContext.Database.CommitTransaction();
+                IsTran = false;
             }
             return result;
         }
@@ -70,6 +71,7 @@ namespace ELROLIN.EntityFrameworkCore.UnitOfWorks
             if (IsTran)
             {
                 EfCoreDbContext.Database.CommitTransaction();
+                IsTran = false;
             }
             return result;
         }
@@ -82,6 +84,7 @@ namespace ELROLIN.EntityFrameworkCore.UnitOfWorks
                 EfCoreDbContext.Database.IsSqlServer())
             {
                 EfCoreDbContext.Database.RollbackTransaction();
+                IsTran = false;
             }
         }
 
@@ -93,6 +96,7 @@ namespace ELROLIN.EntityFrameworkCore.UnitOfWorks
                 EfCoreDbContext.Database.IsSqlServer())
             {
                 EfCoreDbContext.Database.RollbackTransaction();
+                IsTran = false;
             }
         }
 
