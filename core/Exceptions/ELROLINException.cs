@@ -10,9 +10,6 @@ namespace ELROLIN.Core.Exceptions
 
         public ELROLINException(string message, EnumStateCode code) : base(message)
         {
-            Code = code;
         }
-
-        public EnumStateCode Code { get; }
     }
 }
