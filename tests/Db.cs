@@ -21,6 +21,11 @@ namespace ELROLIN.EntityFrameworkCore.Tests
         public double Score { get; set; }
     }
 
+    public class Tag : IEntity, IEntity<int>
+    {
+        public int Id { get; set; }
+    }
+
     [NotMapped]
     public class Draft : IEntity<int>
     {

@@ -29,6 +29,7 @@ namespace ELROLIN.EntityFrameworkCore.Tests
             using var scope = Db.Scope();
             var model = scope.Get<EfCoreDbContext>().Model;
             Assert.NotNull(model.FindEntityType(typeof(Person)));
+            Assert.NotNull(model.FindEntityType(typeof(Tag)));
             Assert.Null(model.FindEntityType(typeof(Draft)));
         }
 

@@ -18,11 +18,10 @@ namespace ELROLIN.EntityFrameworkCore.Extensions
             // [NotMapped] on the type itself are excluded, and inherited attributes are not
             // checked.
             var entitys = AssemblyHelper.GetImplInterfaceTypes("ELROLIN.", typeof(IEntity)).Concat(AssemblyHelper.GetImplInterfaceTypes("ELROLIN.", typeof(IEntity<>)))
-                .Where(t => t.GetCustomAttribute<NotMappedAttribute>(false) == null).ToList();
+                .Distinct().Where(t => t.GetCustomAttribute<NotMappedAttribute>(false) == null).ToList();
             foreach (var entity in entitys)
             {
-                // A type that implements both interfaces appears twice in the list; AddEntityType
-                // is called for each entry.
+                // A type that implements both interfaces is listed once.
                 modelBuilder.Model.AddEntityType(entity);
             }
         }
