@@ -85,6 +85,20 @@ namespace ELROLIN.EntityFrameworkCore.Tests
         }
 
         [Fact]
+        public void AFailedRunInTransactionRollsBackOnMySql()
+        {
+            using (var scope = Db.Scope())
+            {
+                var people = scope.Get<IRepository<Person, int>>();
+                Assert.Throws<TimeoutException>(() => scope.Get<IEfCoreUnitOfWork>().RunInTransaction(() => { people.Insert(new Person { Name = "Lost" }, true); throw new TimeoutException(); }));
+                Assert.Throws<TimeoutException>(() => people.RunInTransaction(() => { people.Insert(new Person { Name = "Lost" }, true); throw new TimeoutException(); }));
+                people.Insert(new Person { Name = "Kept" }, true);
+            }
+            using var other = Db.Provider.CreateScope();
+            Assert.Equal(new[] { "Kept" }, other.Get<IRepository<Person, int>>().AsNoTracking().Select(p => p.Name).ToArray());
+        }
+
+        [Fact]
         public void AfterCommitTheUnitOfWorkSavesAsOutsideATransaction()
         {
             using var scope = Db.Scope();

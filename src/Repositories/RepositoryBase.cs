@@ -162,10 +162,7 @@ namespace ELROLIN.EntityFrameworkCore.Repositories
             }
             catch
             {
-                if (UnitOfWork.EfCoreDbContext.Database.IsSqlServer())
-                {
-                    UnitOfWork.EfCoreDbContext.Database.RollbackTransaction();
-                }
+                UnitOfWork.Rollback();
                 throw;
             }
         }
@@ -184,10 +181,7 @@ namespace ELROLIN.EntityFrameworkCore.Repositories
             }
             catch
             {
-                if (UnitOfWork.EfCoreDbContext.Database.IsSqlServer())
-                {
-                    await UnitOfWork.EfCoreDbContext.Database.RollbackTransactionAsync();
-                }
+                await UnitOfWork.RollbackAsync();
                 throw;
             }
         }

@@ -80,8 +80,7 @@ namespace ELROLIN.EntityFrameworkCore.UnitOfWorks
         {
             if (IsTran && EfCoreDbContext != null &&
                 EfCoreDbContext.Database != null &&
-                EfCoreDbContext.Database.CurrentTransaction != null &&
-                EfCoreDbContext.Database.IsSqlServer())
+                EfCoreDbContext.Database.CurrentTransaction != null)
             {
                 EfCoreDbContext.Database.RollbackTransaction();
                 IsTran = false;
@@ -92,8 +91,7 @@ namespace ELROLIN.EntityFrameworkCore.UnitOfWorks
         {
             if (IsTran && EfCoreDbContext != null &&
                 EfCoreDbContext.Database != null &&
-                EfCoreDbContext.Database.CurrentTransaction != null &&
-                EfCoreDbContext.Database.IsSqlServer())
+                EfCoreDbContext.Database.CurrentTransaction != null)
             {
                 EfCoreDbContext.Database.RollbackTransaction();
                 IsTran = false;
