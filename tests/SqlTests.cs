@@ -21,6 +21,7 @@ namespace ELROLIN.EntityFrameworkCore.Tests
             var person = repository.SqlQuery<Person>("SELECT * FROM Person").Single();
             Assert.Equal((8, code, 1.5), (person.Age, person.Code, person.Score));
             Assert.Equal(8, repository.ExecuteSqlScalar<int>("SELECT Age FROM Person WHERE Name = @Name", new { Name = "Raw" }));
+            Assert.Equal(8, repository.ExecuteSqlScalar<int?>("SELECT Age FROM Person WHERE Name = @Name", new { Name = "Raw" }));
         }
 
         [Fact]

@@ -234,7 +234,7 @@ namespace ELROLIN.EntityFrameworkCore.Repositories
             var res = DbContext.Database.ExecuteSqlScalar(sql, parameters);
             if (res == null || Convert.IsDBNull(res))
                 return default(T);
-            return (T)Convert.ChangeType(res, typeof(T));
+            return (T)Convert.ChangeType(res, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
         }
 
         /// <summary>
