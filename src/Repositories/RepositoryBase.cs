@@ -294,7 +294,7 @@ namespace ELROLIN.EntityFrameworkCore.Repositories
             var propertyList = typeof(T).GetProperties();
             foreach (PropertyInfo propertyInfo in propertyList)
             {
-                if (propertyInfo.GetCustomAttribute<NotMappedAttribute>() == null)//仅处理已经映射的列
+                if (propertyInfo.GetCustomAttribute<NotMappedAttribute>() == null && (propertyInfo.GetCustomAttribute<DatabaseGeneratedAttribute>()?.DatabaseGeneratedOption ?? DatabaseGeneratedOption.None) == DatabaseGeneratedOption.None)//仅处理已经映射且非数据库生成的列
                 {
                     //处理数据类型
                     Type type = Nullable.GetUnderlyingType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType;
@@ -345,7 +345,7 @@ namespace ELROLIN.EntityFrameworkCore.Repositories
                 //配置列映射
                 foreach (PropertyInfo propertyInfo in propertyList)
                 {
-                    if (propertyInfo.GetCustomAttribute<NotMappedAttribute>() == null)//仅处理已经映射的列
+                    if (propertyInfo.GetCustomAttribute<NotMappedAttribute>() == null && (propertyInfo.GetCustomAttribute<DatabaseGeneratedAttribute>()?.DatabaseGeneratedOption ?? DatabaseGeneratedOption.None) == DatabaseGeneratedOption.None)//仅处理已经映射且非数据库生成的列
                     {
                         bulkCopy.ColumnMappings.Add(propertyInfo.Name, propertyInfo.Name);
                     }
