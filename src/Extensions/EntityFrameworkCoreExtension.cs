@@ -273,8 +273,7 @@ namespace ELROLIN.EntityFrameworkCore.Extensions
         /// <returns></returns>
         public static int SqlExecute(this DatabaseFacade facade, string sql, params object[] parameters)
         {
-            // The command is not disposed here.
-            var command = CreateCommand(facade, sql, out var connection, 0, parameters);
+            using var command = CreateCommand(facade, sql, out var connection, 0, parameters);
             return command.ExecuteNonQuery();
         }
         /// <param name="sql"></param>
@@ -283,7 +282,7 @@ namespace ELROLIN.EntityFrameworkCore.Extensions
         {
             // A null argument uses the overload with no parameters; otherwise the object goes
             // through CombineParams.
-            var command = parameters == null ? CreateCommand(facade, sql, out var connection) : CreateCommand(facade, sql, out var connection2, 0, parameters); ;
+            using var command = parameters == null ? CreateCommand(facade, sql, out var connection) : CreateCommand(facade, sql, out var connection2, 0, parameters); ;
             return command.ExecuteScalar();
         }
         /// <summary>
