@@ -345,7 +345,7 @@ namespace ELROLIN.EntityFrameworkCore.Repositories
                 //配置列映射
                 foreach (PropertyInfo propertyInfo in propertyList)
                 {
-                    if (propertyInfo.GetCustomAttribute<NotMappedAttribute>() == null && (propertyInfo.GetCustomAttribute<DatabaseGeneratedAttribute>()?.DatabaseGeneratedOption ?? DatabaseGeneratedOption.None) == DatabaseGeneratedOption.None)//仅处理已经映射且非数据库生成的列
+                    if (dataTable.Columns.Contains(propertyInfo.Name))//仅映射表中已有的列
                     {
                         bulkCopy.ColumnMappings.Add(propertyInfo.Name, propertyInfo.Name);
                     }
