@@ -189,7 +189,7 @@ namespace ELROLIN.EntityFrameworkCore.Extensions
         public static DataTable SqlQuery(this DatabaseFacade facade, string sql, int timeout = 0, params object[] parameters)
         {
             DataTable dt = new DataTable();
-            using (var command = CreateCommand(facade, sql, out var connection, timeout, parameters))
+            using (var command = CreateCommand(facade, sql, out _, timeout, parameters))
             using (var reader = command.ExecuteReader())
             {
                 // Column names must be unique: a duplicate name makes DataTable.Columns.Add throw.
@@ -257,7 +257,7 @@ namespace ELROLIN.EntityFrameworkCore.Extensions
         public static DataSet SqlQueryMultiple(this DatabaseFacade facade, string sql, params object[] parameters)
         {
             DataSet ds = new DataSet();
-            using (var command = CreateCommand(facade, sql, out var connection, 0, parameters))
+            using (var command = CreateCommand(facade, sql, out _, 0, parameters))
             using (var adapter = facade.CreateAdapter(command))
             {
                 // Fill opens and closes the connection only when it was closed; here it is already
@@ -273,7 +273,7 @@ namespace ELROLIN.EntityFrameworkCore.Extensions
         /// <returns></returns>
         public static int SqlExecute(this DatabaseFacade facade, string sql, params object[] parameters)
         {
-            using var command = CreateCommand(facade, sql, out var connection, 0, parameters);
+            using var command = CreateCommand(facade, sql, out _, 0, parameters);
             return command.ExecuteNonQuery();
         }
         /// <param name="sql"></param>
@@ -282,7 +282,7 @@ namespace ELROLIN.EntityFrameworkCore.Extensions
         {
             // A null argument uses the overload with no parameters; otherwise the object goes
             // through CombineParams.
-            using var command = parameters == null ? CreateCommand(facade, sql, out var connection) : CreateCommand(facade, sql, out var connection2, 0, parameters); ;
+            using var command = parameters == null ? CreateCommand(facade, sql, out _) : CreateCommand(facade, sql, out _, 0, parameters);
             return command.ExecuteScalar();
         }
         /// <summary>
