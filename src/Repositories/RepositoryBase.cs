@@ -398,7 +398,7 @@ namespace ELROLIN.EntityFrameworkCore.Repositories
                 totalSql.Append(input.GetWhere(EnumPagingInputWhereType.总行数));
             }
 
-            var sort = $" " + input.Sort;
+            var sort = " " + input.Sort;
             if (string.IsNullOrWhiteSpace(input.Sort))
             {
                 sort = " ORDER BY id ";
@@ -444,7 +444,7 @@ namespace ELROLIN.EntityFrameworkCore.Repositories
                 totalRow = pageDataSet.Tables[1].Rows.Count > 0 ? Convert.ToInt32(pageDataSet.Tables[1].Rows[0][0]) : 0;
             }
 
-            var res = new PagingCallResult
+            return new PagingCallResult
             {
                 Code = EnumStateCode.OK,
                 Data = new PagingData()
@@ -456,7 +456,6 @@ namespace ELROLIN.EntityFrameworkCore.Repositories
                 Message = EnumStateCode.OK.ToDescription(),
                 Success = true
             };
-            return res;
         }
     }
 }
